@@ -286,10 +286,31 @@ namespace AMF
 
                 return value;
             }
-            // Assignments through this indexer do nothing; use the typed SetProperty overloads
-            // instead.
+            // Hands the value to the SetProperty overload of its type; an int goes as Int64.
             set
             {
+                if (value is string)
+                    SetProperty(name, (string)value);
+                else if (value is Int64 || value is int)
+                    SetProperty(name, System.Convert.ToInt64(value));
+                else if (value is IntPtr)
+                    SetProperty(name, (IntPtr)value);
+                else if (value is AMFRate)
+                    SetProperty(name, (AMFRate)value);
+                else if (value is AMFSize)
+                    SetProperty(name, (AMFSize)value);
+                else if (value is AMFInterface)
+                    SetProperty(name, (AMFInterface)value);
+                else if (value is float)
+                    SetProperty(name, (float)value);
+                else if (value is bool)
+                    SetProperty(name, (bool)value);
+                else if (value is AMFRect)
+                    SetProperty(name, (AMFRect)value);
+                else if (value is AMFRatio)
+                    SetProperty(name, (AMFRatio)value);
+                else if (value is AMFPoint)
+                    SetProperty(name, (AMFPoint)value);
             }
         }
         public int Count
