@@ -2,7 +2,7 @@
  * A plain stand-in for the native video runtime (libamfrt64.so) and its GPU encoder, a host
  * and a device that these machines lack. It is not the runtime: it fills the function-table
  * slots that the C# wrappers in src/ read, with the numbers they use, and leaves the others
- * null. There is no GPU: a device is only recorded.
+ * null. There is no GPU: a device is only recorded, and DX11 memory is host memory marked DX11.
  *
  * Every object but the factory starts with its function table, whose slot 0 is Acquire and
  * slot 1 Release; an object is freed when its count reaches 0. A variant is a 32-bit type tag
@@ -13,10 +13,14 @@
 #include <string.h>
 
 enum { OK = 0, INVALID_ARG = 4, OUT_OF_RANGE = 5, INVALID_POINTER = 7, NOT_SUPPORTED = 10,
-       NOT_FOUND = 11, CODEC_NOT_SUPPORTED = 30 };
+       NOT_FOUND = 11, NOT_INITIALIZED = 13, INVALID_FORMAT = 14, CODEC_NOT_SUPPORTED = 30 };
 enum { V_EMPTY, V_BOOL, V_INT64, V_DOUBLE, V_RECT, V_SIZE, V_POINT, V_RATE, V_RATIO, V_COLOR,
        V_STRING, V_WSTRING, V_INTERFACE };
 enum { DX11_0 = 110, DX11_1 = 111 };
+enum { HOST = 1, DX11 = 3 };
+enum { BUFFER = 0, SURFACE = 1 };
+enum { P_PACKED = 1, P_Y, P_UV, P_U, P_V };
+enum { NV12 = 1, GRAY32 = 18 };
 
 typedef uint16_t wchar16;
 typedef int32_t (*RefFn)(void *);
@@ -29,12 +33,27 @@ typedef struct {
 typedef struct { wchar16 *name; Variant value; } Prop;
 
 typedef struct Object Object;
+
+typedef struct {
+    void **vtbl;
+    Object *surface;
+    int32_t type, pixel, x, y, width, height, hpitch, vpitch, half;
+    uint8_t *native;
+} Plane;
+
+/* One shape serves contexts and data objects; each uses its own fields. */
 struct Object {
     void **vtbl;
     int32_t refs;
     Prop *props;
     int nprops;
     int device;             /* context: InitDX11 succeeded */
+    Object *context;        /* data: the context that made it, held */
+    int32_t memtype, reusable;
+    int64_t pts, duration;
+    uint8_t *memory;        /* owned storage; NULL for the caller's memory */
+    int32_t format, width, height, frametype, nplanes;
+    Plane planes[3];
 };
 
 static void destroy(Object *o);
@@ -209,6 +228,265 @@ static int32_t copy_to(Object *o, Object *dest, int32_t deep)
     [5] = has_property, [6] = get_property_count, [7] = get_property_at, [8] = clear, \
     [9] = add_to, [10] = copy_to
 
+/* ---- data, slots 13 to 22 ---- */
+
+static void *surface_vtbl[33], *plane_vtbl[13];
+
+static int half(int v) { return (v + 1) / 2; }
+static int align(int v, int a) { return (v + a - 1) / a * a; }
+
+/* The planes of each format: their types, bytes per pixel, and which are half size. */
+#define PACKED(bytes) { 1, { P_PACKED }, { bytes }, { 0 } }
+static const struct { int n, type[3], pixel[3], half[3]; } layouts[GRAY32 + 1] = {
+    [1] = { 2, { P_Y, P_UV }, { 1, 2 }, { 0, 1 } },             /* NV12 */
+    [2] = { 3, { P_Y, P_V, P_U }, { 1, 1, 1 }, { 0, 1, 1 } },    /* YV12 */
+    [3] = PACKED(4), [4] = PACKED(4), [5] = PACKED(4), [6] = PACKED(1),
+    [7] = { 3, { P_Y, P_U, P_V }, { 1, 1, 1 }, { 0, 1, 1 } },    /* YUV420P */
+    [8] = PACKED(2), [9] = PACKED(2),
+    [10] = { 2, { P_Y, P_UV }, { 2, 4 }, { 0, 1 } },            /* P010 */
+    [11] = PACKED(8), [12] = PACKED(2), [13] = PACKED(4), [14] = PACKED(4), [15] = PACKED(4),
+    [16] = PACKED(4), [17] = PACKED(8), [18] = PACKED(4),
+};
+
+static int valid_format(int32_t format) { return format >= NV12 && format <= GRAY32; }
+
+/* HOST always; DX11 where the context has a device. */
+static int32_t check_memtype(Object *context, int32_t type)
+{
+    if (type == HOST)
+        return OK;
+    if (type != DX11)
+        return NOT_SUPPORTED;
+    return context && context->device ? OK : NOT_INITIALIZED;
+}
+
+static Object *new_data(void **vtbl, Object *context, int32_t memtype)
+{
+    Object *o = new_object(vtbl);
+    o->context = context;
+    if (context)
+        acquire(context);
+    o->memtype = memtype;
+    return o;
+}
+
+/* Every plane's visible rectangle; half planes take half of it. */
+static void crop(Object *s, int x, int y, int width, int height)
+{
+    for (int i = 0; i < s->nplanes; i++) {
+        Plane *p = &s->planes[i];
+        p->x = p->half ? x / 2 : x;
+        p->y = p->half ? y / 2 : y;
+        p->width = p->half ? half(width) : width;
+        p->height = p->half ? half(height) : height;
+    }
+}
+
+/*
+ * A surface over data with the given pitches of its first plane, each later plane following
+ * the one before; without data, new zeroed storage with pitches rounded up to 256 bytes and
+ * 16 rows.
+ */
+static Object *new_surface(Object *context, int32_t memtype, int32_t format, int32_t width,
+                           int32_t height, uint8_t *data, int32_t hpitch, int32_t vpitch)
+{
+    Object *s = new_data(surface_vtbl, context, memtype);
+    s->format = format;
+    s->width = width;
+    s->height = height;
+    s->nplanes = layouts[format].n;
+    s->reusable = !data;
+    size_t total = 0;
+    for (int i = 0; i < s->nplanes; i++) {
+        Plane *p = &s->planes[i];
+        p->vtbl = plane_vtbl;
+        p->surface = s;
+        p->type = layouts[format].type[i];
+        p->pixel = layouts[format].pixel[i];
+        p->half = layouts[format].half[i];
+        int rows = p->half ? half(height) : height;
+        if (data) {
+            p->hpitch = hpitch * p->pixel / s->planes[0].pixel / (p->half ? 2 : 1);
+            p->vpitch = p->half ? half(vpitch) : vpitch;
+        } else {
+            p->hpitch = align((p->half ? half(width) : width) * p->pixel, 256);
+            p->vpitch = align(rows, 16);
+        }
+        total += (size_t)p->hpitch * p->vpitch;
+    }
+    if (!data)
+        data = s->memory = calloc(total, 1);
+    for (int i = 0; i < s->nplanes; i++) {
+        s->planes[i].native = data;
+        data += (size_t)s->planes[i].hpitch * s->planes[i].vpitch;
+    }
+    crop(s, 0, 0, width, height);
+    return s;
+}
+
+static int fits(Object *s, int x, int y, int width, int height)
+{
+    return x >= 0 && y >= 0 && width >= 1 && height >= 1 && x + width <= s->width &&
+           y + height <= s->height;
+}
+
+/* Copies a rectangle of every plane, in the surface's full coordinates. */
+static void copy_pixels(Object *src, Object *dst, int dstx, int dsty, int srcx, int srcy,
+                        int width, int height)
+{
+    for (int i = 0; i < src->nplanes; i++) {
+        Plane *s = &src->planes[i], *d = &dst->planes[i];
+        int f = s->half ? 2 : 1, rows = (height + f - 1) / f;
+        size_t bytes = (size_t)(width + f - 1) / f * s->pixel;
+        for (int r = 0; r < rows; r++)
+            memcpy(d->native + (size_t)(dsty / f + r) * d->hpitch + (size_t)dstx / f * d->pixel,
+                   s->native + (size_t)(srcy / f + r) * s->hpitch + (size_t)srcx / f * s->pixel,
+                   bytes);
+    }
+}
+
+/* A new surface of the same format and size in storage of type, holding the same pixels. */
+static Object *copy_surface(Object *s, int32_t type)
+{
+    Object *d = new_surface(s->context, type, s->format, s->width, s->height, NULL, 0, 0);
+    copy_pixels(s, d, 0, 0, 0, 0, s->width, s->height);
+    return d;
+}
+
+static void release_storage(Object *o)
+{
+    free(o->memory);
+    o->memory = NULL;
+}
+
+static int32_t get_memory_type(Object *o) { return o->memtype; }
+
+static int32_t duplicate(Object *o, int32_t type, Object **data)
+{
+    *data = NULL;
+    if (type == 0)
+        type = o->memtype;
+    int32_t result = check_memtype(o->context, type);
+    if (result != OK)
+        return result;
+    Object *d = copy_surface(o, type);
+    for (int i = 0; i < o->nplanes; i++) {
+        Plane *p = &d->planes[i], *q = &o->planes[i];
+        p->x = q->x, p->y = q->y, p->width = q->width, p->height = q->height;
+    }
+    d->frametype = o->frametype;
+    d->pts = o->pts;
+    d->duration = o->duration;
+    add_to(o, d, 1, 1);
+    *data = d;
+    return OK;
+}
+
+/* Moves the pixels into new storage of type, then releases the old storage. */
+static int32_t convert(Object *o, int32_t type)
+{
+    if (type == o->memtype)
+        return OK;
+    int32_t result = check_memtype(o->context, type);
+    if (result != OK)
+        return result;
+    Object *d = copy_surface(o, type);
+    release_storage(o);
+    for (int i = 0; i < o->nplanes; i++) {
+        Plane *p = &o->planes[i], *q = &d->planes[i];
+        p->native = q->native, p->hpitch = q->hpitch, p->vpitch = q->vpitch;
+    }
+    o->memory = d->memory;
+    d->memory = NULL;
+    release(d);
+    o->memtype = type;
+    return OK;
+}
+
+static int32_t interop(Object *o, int32_t type)
+{
+    return type == o->memtype || check_memtype(o->context, type) == OK ? OK : NOT_SUPPORTED;
+}
+
+static int32_t get_data_type(Object *o) { return o->vtbl == surface_vtbl ? SURFACE : BUFFER; }
+static int32_t is_reusable(Object *o) { return o->reusable; }
+static void set_pts(Object *o, int64_t pts) { o->pts = pts; }
+static int64_t get_pts(Object *o) { return o->pts; }
+static void set_duration(Object *o, int64_t duration) { o->duration = duration; }
+static int64_t get_duration(Object *o) { return o->duration; }
+
+#define DATA_SLOTS STORAGE_SLOTS, \
+    [13] = get_memory_type, [14] = duplicate, [15] = convert, [16] = interop, \
+    [17] = get_data_type, [18] = is_reusable, [19] = set_pts, [20] = get_pts, \
+    [21] = set_duration, [22] = get_duration
+
+/* ---- surfaces, slots 23 to 30, and their planes ---- */
+
+static int32_t get_format(Object *s) { return s->format; }
+static int32_t get_planes_count(Object *s) { return s->nplanes; }
+
+static Plane *get_plane_at(Object *s, int32_t index)
+{
+    return index >= 0 && index < s->nplanes ? &s->planes[index] : NULL;
+}
+
+static Plane *get_plane(Object *s, int32_t type)
+{
+    for (int i = 0; i < s->nplanes; i++)
+        if (s->planes[i].type == type)
+            return &s->planes[i];
+    return NULL;
+}
+
+static int32_t get_frame_type(Object *s) { return s->frametype; }
+static void set_frame_type(Object *s, int32_t type) { s->frametype = type; }
+
+static int32_t set_crop(Object *s, int32_t x, int32_t y, int32_t width, int32_t height)
+{
+    if (!fits(s, x, y, width, height))
+        return INVALID_ARG;
+    crop(s, x, y, width, height);
+    return OK;
+}
+
+static int32_t copy_surface_region(Object *s, Object *dest, int32_t dstx, int32_t dsty,
+                                   int32_t srcx, int32_t srcy, int32_t width, int32_t height)
+{
+    if (!dest)
+        return INVALID_POINTER;
+    if (dest->format != s->format)
+        return INVALID_FORMAT;
+    if (!fits(s, srcx, srcy, width, height) || !fits(dest, dstx, dsty, width, height))
+        return INVALID_ARG;
+    copy_pixels(s, dest, dstx, dsty, srcx, srcy, width, height);
+    return OK;
+}
+
+static void *surface_vtbl[33] = {
+    DATA_SLOTS, [23] = get_format, [24] = get_planes_count, [25] = get_plane_at,
+    [26] = get_plane, [27] = get_frame_type, [28] = set_frame_type, [29] = set_crop,
+    [30] = copy_surface_region,
+};
+
+/* A plane lives in its surface, and its references are the surface's. */
+static int32_t plane_acquire(Plane *p) { return acquire(p->surface); }
+static int32_t plane_release(Plane *p) { return release(p->surface); }
+static int32_t plane_type(Plane *p) { return p->type; }
+static uint8_t *plane_native(Plane *p) { return p->native; }
+static int32_t plane_pixel(Plane *p) { return p->pixel; }
+static int32_t plane_x(Plane *p) { return p->x; }
+static int32_t plane_y(Plane *p) { return p->y; }
+static int32_t plane_width(Plane *p) { return p->width; }
+static int32_t plane_height(Plane *p) { return p->height; }
+static int32_t plane_hpitch(Plane *p) { return p->hpitch; }
+static int32_t plane_vpitch(Plane *p) { return p->vpitch; }
+static int32_t plane_tiled(Plane *p) { (void)p; return 0; }
+
+static void *plane_vtbl[13] = {
+    plane_acquire, plane_release, NULL, plane_type, plane_native, plane_pixel, plane_x, plane_y,
+    plane_width, plane_height, plane_hpitch, plane_vpitch, plane_tiled,
+};
+
 /* ---- context ---- */
 
 static int32_t terminate_context(Object *c)
@@ -227,12 +505,33 @@ static int32_t init_dx11(Object *c, void *device, int32_t version)
     return OK;
 }
 
-static void *context_vtbl[48] = { STORAGE_SLOTS, [13] = terminate_context, [18] = init_dx11 };
+/* HOST always, DX11 after InitDX11; planes by format, pitches padded. */
+static int32_t alloc_surface(Object *c, int32_t type, int32_t format, int32_t width,
+                             int32_t height, Object **surface)
+{
+    *surface = NULL;
+    int32_t result = check_memtype(c, type);
+    if (result != OK)
+        return result;
+    if (!valid_format(format))
+        return INVALID_FORMAT;
+    if (width < 1 || height < 1)
+        return INVALID_ARG;
+    *surface = new_surface(c, type, format, width, height, NULL, 0, 0);
+    return OK;
+}
+
+static void *context_vtbl[48] = {
+    STORAGE_SLOTS, [13] = terminate_context, [18] = init_dx11, [44] = alloc_surface,
+};
 
 static void destroy(Object *o)
 {
+    release_storage(o);
     clear(o);
     free(o->props);
+    if (o->context)
+        release(o->context);
     free(o);
 }
 
