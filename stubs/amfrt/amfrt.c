@@ -13,7 +13,9 @@
 #include <string.h>
 
 enum { OK = 0, INVALID_ARG = 4, OUT_OF_RANGE = 5, INVALID_POINTER = 7, NOT_SUPPORTED = 10,
-       NOT_FOUND = 11, NOT_INITIALIZED = 13, INVALID_FORMAT = 14, CODEC_NOT_SUPPORTED = 30 };
+       NOT_FOUND = 11, ALREADY_INITIALIZED = 12, NOT_INITIALIZED = 13, INVALID_FORMAT = 14,
+       AMF_EOF = 23, REPEAT = 24, INPUT_FULL = 25, INVALID_DATA_TYPE = 28,
+       INVALID_RESOLUTION = 29, CODEC_NOT_SUPPORTED = 30 };
 enum { V_EMPTY, V_BOOL, V_INT64, V_DOUBLE, V_RECT, V_SIZE, V_POINT, V_RATE, V_RATIO, V_COLOR,
        V_STRING, V_WSTRING, V_INTERFACE };
 enum { DX11_0 = 110, DX11_1 = 111 };
@@ -21,6 +23,7 @@ enum { HOST = 1, DX11 = 3 };
 enum { BUFFER = 0, SURFACE = 1 };
 enum { P_PACKED = 1, P_Y, P_UV, P_U, P_V };
 enum { NV12 = 1, GRAY32 = 18 };
+enum { MAX_QUEUE = 4 };
 
 typedef uint16_t wchar16;
 typedef int32_t (*RefFn)(void *);
@@ -41,7 +44,7 @@ typedef struct {
     uint8_t *native;
 } Plane;
 
-/* One shape serves contexts and data objects; each uses its own fields. */
+/* One shape serves contexts, data objects and the encoder; each uses its own fields. */
 struct Object {
     void **vtbl;
     int32_t refs;
@@ -52,8 +55,11 @@ struct Object {
     int32_t memtype, reusable;
     int64_t pts, duration;
     uint8_t *memory;        /* owned storage; NULL for the caller's memory */
+    int32_t size;           /* buffer */
     int32_t format, width, height, frametype, nplanes;
     Plane planes[3];
+    int initialized, draining, nqueue;  /* encoder, with its queued input */
+    Object *queue[MAX_QUEUE];
 };
 
 static void destroy(Object *o);
@@ -230,7 +236,7 @@ static int32_t copy_to(Object *o, Object *dest, int32_t deep)
 
 /* ---- data, slots 13 to 22 ---- */
 
-static void *surface_vtbl[33], *plane_vtbl[13];
+static void *surface_vtbl[33], *plane_vtbl[13], *buffer_vtbl[28];
 
 static int half(int v) { return (v + 1) / 2; }
 static int align(int v, int a) { return (v + a - 1) / a * a; }
@@ -345,11 +351,24 @@ static void copy_pixels(Object *src, Object *dst, int dstx, int dsty, int srcx, 
     }
 }
 
-/* A new surface of the same format and size in storage of type, holding the same pixels. */
-static Object *copy_surface(Object *s, int32_t type)
+static Object *new_buffer(Object *context, int32_t memtype, int32_t size)
 {
-    Object *d = new_surface(s->context, type, s->format, s->width, s->height, NULL, 0, 0);
-    copy_pixels(s, d, 0, 0, 0, 0, s->width, s->height);
+    Object *b = new_data(buffer_vtbl, context, memtype);
+    b->size = size;
+    b->memory = calloc(size ? size : 1, 1);
+    return b;
+}
+
+/* A new object of the same kind and size in storage of type, holding the same bytes. */
+static Object *copy_data(Object *o, int32_t type)
+{
+    if (o->vtbl != surface_vtbl) {
+        Object *b = new_buffer(o->context, type, o->size);
+        memcpy(b->memory, o->memory, o->size);
+        return b;
+    }
+    Object *d = new_surface(o->context, type, o->format, o->width, o->height, NULL, 0, 0);
+    copy_pixels(o, d, 0, 0, 0, 0, o->width, o->height);
     return d;
 }
 
@@ -369,7 +388,7 @@ static int32_t duplicate(Object *o, int32_t type, Object **data)
     int32_t result = check_memtype(o->context, type);
     if (result != OK)
         return result;
-    Object *d = copy_surface(o, type);
+    Object *d = copy_data(o, type);
     for (int i = 0; i < o->nplanes; i++) {
         Plane *p = &d->planes[i], *q = &o->planes[i];
         p->x = q->x, p->y = q->y, p->width = q->width, p->height = q->height;
@@ -390,7 +409,7 @@ static int32_t convert(Object *o, int32_t type)
     int32_t result = check_memtype(o->context, type);
     if (result != OK)
         return result;
-    Object *d = copy_surface(o, type);
+    Object *d = copy_data(o, type);
     release_storage(o);
     for (int i = 0; i < o->nplanes; i++) {
         Plane *p = &o->planes[i], *q = &d->planes[i];
@@ -487,6 +506,142 @@ static void *plane_vtbl[13] = {
     plane_width, plane_height, plane_hpitch, plane_vpitch, plane_tiled,
 };
 
+/* ---- buffers, slots 23 to 25 ---- */
+
+/* Keeps the contents that fit; new bytes are zero. */
+static int32_t set_size(Object *b, int32_t size)
+{
+    if (size < 0)
+        return INVALID_ARG;
+    b->memory = realloc(b->memory, size ? size : 1);
+    if (size > b->size)
+        memset(b->memory + b->size, 0, size - b->size);
+    b->size = size;
+    return OK;
+}
+
+static int32_t get_size(Object *b) { return b->size; }
+static uint8_t *get_native(Object *b) { return b->memory; }
+
+static void *buffer_vtbl[28] = { DATA_SLOTS, [23] = set_size, [24] = get_size, [25] = get_native };
+
+/*
+ * ---- the encoder, component slots 17 to 23 ----
+ * There is no GPU encoder: the stream is the raw visible pixels of each input, plane after
+ * plane, row by row.
+ */
+
+static void drop_queue(Object *e)
+{
+    while (e->nqueue)
+        release(e->queue[--e->nqueue]);
+}
+
+static int32_t encoder_init(Object *e, int32_t format, int32_t width, int32_t height)
+{
+    if (e->initialized)
+        return ALREADY_INITIALIZED;
+    if (!valid_format(format))
+        return INVALID_FORMAT;
+    if (width < 1 || height < 1)
+        return INVALID_RESOLUTION;
+    e->initialized = 1;
+    e->format = format;
+    e->width = width;
+    e->height = height;
+    return OK;
+}
+
+/* Keeps the format; drops queued input and ends draining. */
+static int32_t encoder_reinit(Object *e, int32_t width, int32_t height)
+{
+    if (!e->initialized)
+        return NOT_INITIALIZED;
+    if (width < 1 || height < 1)
+        return INVALID_RESOLUTION;
+    drop_queue(e);
+    e->draining = 0;
+    e->width = width;
+    e->height = height;
+    return OK;
+}
+
+static int32_t encoder_terminate(Object *e)
+{
+    drop_queue(e);
+    e->initialized = e->draining = 0;
+    return OK;
+}
+
+static int32_t encoder_drain(Object *e)
+{
+    if (!e->initialized)
+        return NOT_INITIALIZED;
+    e->draining = 1;
+    return OK;
+}
+
+static int32_t encoder_flush(Object *e)
+{
+    drop_queue(e);
+    e->draining = 0;
+    return OK;
+}
+
+/* Null data is a valid input and queues nothing. */
+static int32_t submit_input(Object *e, Object *data)
+{
+    if (!e->initialized)
+        return NOT_INITIALIZED;
+    if (!data)
+        return OK;
+    if (e->draining)
+        return AMF_EOF;
+    if (data->vtbl != surface_vtbl)
+        return INVALID_DATA_TYPE;
+    if (data->format != e->format)
+        return INVALID_FORMAT;
+    if (data->width != e->width || data->height != e->height)
+        return INVALID_RESOLUTION;
+    if (e->nqueue == MAX_QUEUE)
+        return INPUT_FULL;
+    acquire(data);
+    e->queue[e->nqueue++] = data;
+    return OK;
+}
+
+static int32_t query_output(Object *e, Object **data)
+{
+    *data = NULL;
+    if (!e->initialized)
+        return NOT_INITIALIZED;
+    if (!e->nqueue)
+        return e->draining ? AMF_EOF : REPEAT;
+    Object *in = e->queue[0];
+    memmove(e->queue, e->queue + 1, --e->nqueue * sizeof *e->queue);
+    int32_t size = 0;
+    for (int i = 0; i < in->nplanes; i++)
+        size += in->planes[i].width * in->planes[i].pixel * in->planes[i].height;
+    Object *b = new_buffer(e->context, HOST, size);
+    uint8_t *out = b->memory;
+    for (int i = 0; i < in->nplanes; i++) {
+        Plane *p = &in->planes[i];
+        size_t row = (size_t)p->width * p->pixel;
+        for (int r = 0; r < p->height; r++, out += row)
+            memcpy(out, p->native + (size_t)(p->y + r) * p->hpitch + (size_t)p->x * p->pixel, row);
+    }
+    b->pts = in->pts;
+    b->duration = in->duration;
+    release(in);
+    *data = b;
+    return OK;
+}
+
+static void *encoder_vtbl[24] = {
+    STORAGE_SLOTS, [17] = encoder_init, [18] = encoder_reinit, [19] = encoder_terminate,
+    [20] = encoder_drain, [21] = encoder_flush, [22] = submit_input, [23] = query_output,
+};
+
 /* ---- context ---- */
 
 static int32_t terminate_context(Object *c)
@@ -527,6 +682,7 @@ static void *context_vtbl[48] = {
 
 static void destroy(Object *o)
 {
+    drop_queue(o);
     release_storage(o);
     clear(o);
     free(o->props);
@@ -544,11 +700,22 @@ static int32_t create_context(void *factory, Object **context)
     return OK;
 }
 
+static int wequal_ascii(const wchar16 *w, const char *a)
+{
+    while (*a && *w == (unsigned char)*a)
+        w++, a++;
+    return !*w && !*a;
+}
+
+/* The one component is the AVC video encoder. */
 static int32_t create_component(void *factory, Object *context, const wchar16 *id, Object **component)
 {
-    (void)factory, (void)context, (void)id;
+    (void)factory;
     *component = NULL;
-    return CODEC_NOT_SUPPORTED;
+    if (!id || !wequal_ascii(id, "AMFVideoEncoderVCE_AVC"))
+        return CODEC_NOT_SUPPORTED;
+    *component = new_data(encoder_vtbl, context, 0);
+    return OK;
 }
 
 static void *factory_vtbl[2] = { create_context, create_component };
