@@ -70,13 +70,13 @@ namespace AMF
                 delegateForFunctionPointer.Invoke(m_hHandle, pObserver);
             }
         }
-        private delegate void FNAddObserver(IntPtr p, AMFBufferObserver pObserver);
+        private delegate void FNAddObserver(IntPtr p, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMFObserverMarshaler), MarshalCookie = "AMFBufferObserver")] AMFBufferObserver pObserver);
 
         private delegate IntPtr FNGetNative(IntPtr p);
 
         private delegate int FNGetSize(IntPtr p);
 
-        private delegate void FNRemoveObserver(IntPtr p, AMFBufferObserver pObserver);
+        private delegate void FNRemoveObserver(IntPtr p, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMFObserverMarshaler), MarshalCookie = "AMFBufferObserver")] AMFBufferObserver pObserver);
 
         private delegate AMF_RESULT FNSetSize(IntPtr p, int newSize);
     }

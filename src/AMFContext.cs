@@ -260,7 +260,7 @@ namespace AMF
 
         private delegate AMF_RESULT FNAllocSurface(IntPtr pContext, AMF_MEMORY_TYPE type, AMF_SURFACE_FORMAT format, int width, int height, out IntPtr ppSurface);
 
-        private delegate AMF_RESULT FNCreateSurfaceFromHostNative(IntPtr pContext, AMF_SURFACE_FORMAT format, int width, int height, int hPitch, int vPitch, IntPtr pData, out IntPtr ppSurface, AMFSurfaceObserver pObserver);
+        private delegate AMF_RESULT FNCreateSurfaceFromHostNative(IntPtr pContext, AMF_SURFACE_FORMAT format, int width, int height, int hPitch, int vPitch, IntPtr pData, out IntPtr ppSurface, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMFObserverMarshaler), MarshalCookie = "AMFSurfaceObserver")] AMFSurfaceObserver pObserver);
 
         private delegate AMF_RESULT FNInitDX11(IntPtr pContext, IntPtr pDX11Device, AMF_DX_VERSION dxVersionRequired);
 

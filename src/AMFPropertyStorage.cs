@@ -65,11 +65,11 @@ namespace AMF
         /// The observer is passed as a managed object, so the marshaller decides what the native
         /// side receives; AddObserver and RemoveObserver must marshal the same way.
         /// </summary>
-        private delegate void FNRemoveObserver(IntPtr pThis, AMFPropertyStorageObserver pObserver);
+        private delegate void FNRemoveObserver(IntPtr pThis, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMFObserverMarshaler), MarshalCookie = "AMFPropertyStorageObserver")] AMFPropertyStorageObserver pObserver);
 
         private delegate AMF_RESULT FNSetProperty(IntPtr pThis, [MarshalAs(UnmanagedType.LPWStr)] string name, AMFVariantStruct value);
 
-        private delegate void FNAddObserver(IntPtr pThis, AMFPropertyStorageObserver pObserver);
+        private delegate void FNAddObserver(IntPtr pThis, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMFObserverMarshaler), MarshalCookie = "AMFPropertyStorageObserver")] AMFPropertyStorageObserver pObserver);
         // prototypes
 
         // inner class

@@ -160,7 +160,7 @@ namespace AMF
                 m_nRefCount = 0;
             }
         }
-        private delegate void FNAddObserver(IntPtr p, AMFSurfaceObserver pObserver);
+        private delegate void FNAddObserver(IntPtr p, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMFObserverMarshaler), MarshalCookie = "AMFSurfaceObserver")] AMFSurfaceObserver pObserver);
 
         private delegate AMF_RESULT FNCopySurfaceRegion(IntPtr p, IntPtr pDest, int dstX, int dstY, int srcX, int srcY, int width, int height);
 
@@ -174,7 +174,7 @@ namespace AMF
 
         private delegate int FNGetPlanesCount(IntPtr p);
 
-        private delegate void FNRemoveObserver(IntPtr p, AMFSurfaceObserver pObserver);
+        private delegate void FNRemoveObserver(IntPtr p, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(AMFObserverMarshaler), MarshalCookie = "AMFSurfaceObserver")] AMFSurfaceObserver pObserver);
 
         private delegate AMF_RESULT FNSetCrop(IntPtr p, int x, int y, int width, int height);
 

@@ -35,6 +35,10 @@ typedef struct {
 
 typedef struct { wchar16 *name; Variant value; } Prop;
 
+/* Observers are foreign objects whose table holds their one method at slot 0. */
+typedef void (*ObserverFn)(void *, const void *);
+typedef struct { void **items; int count; } Observers;
+
 typedef struct Object Object;
 
 typedef struct {
@@ -50,11 +54,13 @@ struct Object {
     int32_t refs;
     Prop *props;
     int nprops;
+    Observers observers;    /* of the properties */
     int device;             /* context: InitDX11 succeeded */
     Object *context;        /* data: the context that made it, held */
     int32_t memtype, reusable;
     int64_t pts, duration;
     uint8_t *memory;        /* owned storage; NULL for the caller's memory */
+    Observers data_observers;
     int32_t size;           /* buffer */
     int32_t format, width, height, frametype, nplanes;
     Plane planes[3];
@@ -83,6 +89,33 @@ static Object *new_object(void **vtbl)
     o->vtbl = vtbl;
     o->refs = 1;
     return o;
+}
+
+/* Adds an observer once. */
+static void observe(Observers *l, void *observer)
+{
+    for (int i = 0; i < l->count; i++)
+        if (l->items[i] == observer)
+            return;
+    if (!observer)
+        return;
+    l->items = realloc(l->items, (l->count + 1) * sizeof *l->items);
+    l->items[l->count++] = observer;
+}
+
+static void unobserve(Observers *l, void *observer)
+{
+    for (int i = 0; i < l->count; i++)
+        if (l->items[i] == observer) {
+            memmove(l->items + i, l->items + i + 1, (--l->count - i) * sizeof *l->items);
+            return;
+        }
+}
+
+static void notify(Observers *l, const void *argument)
+{
+    for (int i = 0; i < l->count; i++)
+        (*(ObserverFn **)l->items[i])[0](l->items[i], argument);
 }
 
 /* ---- UTF-16 strings and variants ---- */
@@ -155,6 +188,7 @@ static void store(Object *o, const wchar16 *name, const Variant *value)
         variant_clear(&o->props[i].value);
     }
     o->props[i].value = copy;
+    notify(&o->observers, o->props[i].name);
 }
 
 static int32_t set_property(Object *o, const wchar16 *name, Variant value)
@@ -229,10 +263,13 @@ static int32_t copy_to(Object *o, Object *dest, int32_t deep)
     return add_to(o, dest, 1, deep);
 }
 
+static void add_observer(Object *o, void *observer) { observe(&o->observers, observer); }
+static void remove_observer(Object *o, void *observer) { unobserve(&o->observers, observer); }
+
 #define STORAGE_SLOTS \
     [0] = acquire, [1] = release, [3] = set_property, [4] = get_property, \
     [5] = has_property, [6] = get_property_count, [7] = get_property_at, [8] = clear, \
-    [9] = add_to, [10] = copy_to
+    [9] = add_to, [10] = copy_to, [11] = add_observer, [12] = remove_observer
 
 /* ---- data, slots 13 to 22 ---- */
 
@@ -372,11 +409,16 @@ static Object *copy_data(Object *o, int32_t type)
     return d;
 }
 
+/* Releases the data, then tells every observer of it. */
 static void release_storage(Object *o)
 {
     free(o->memory);
     o->memory = NULL;
+    notify(&o->data_observers, o);
 }
+
+static void add_data_observer(Object *o, void *observer) { observe(&o->data_observers, observer); }
+static void remove_data_observer(Object *o, void *observer) { unobserve(&o->data_observers, observer); }
 
 static int32_t get_memory_type(Object *o) { return o->memtype; }
 
@@ -484,7 +526,7 @@ static int32_t copy_surface_region(Object *s, Object *dest, int32_t dstx, int32_
 static void *surface_vtbl[33] = {
     DATA_SLOTS, [23] = get_format, [24] = get_planes_count, [25] = get_plane_at,
     [26] = get_plane, [27] = get_frame_type, [28] = set_frame_type, [29] = set_crop,
-    [30] = copy_surface_region,
+    [30] = copy_surface_region, [31] = add_data_observer, [32] = remove_data_observer,
 };
 
 /* A plane lives in its surface, and its references are the surface's. */
@@ -523,7 +565,10 @@ static int32_t set_size(Object *b, int32_t size)
 static int32_t get_size(Object *b) { return b->size; }
 static uint8_t *get_native(Object *b) { return b->memory; }
 
-static void *buffer_vtbl[28] = { DATA_SLOTS, [23] = set_size, [24] = get_size, [25] = get_native };
+static void *buffer_vtbl[28] = {
+    DATA_SLOTS, [23] = set_size, [24] = get_size, [25] = get_native, [26] = add_data_observer,
+    [27] = remove_data_observer,
+};
 
 /*
  * ---- the encoder, component slots 17 to 23 ----
@@ -676,8 +721,26 @@ static int32_t alloc_surface(Object *c, int32_t type, int32_t format, int32_t wi
     return OK;
 }
 
+/* Wraps the caller's memory without copying and never frees it; observer watches the surface. */
+static int32_t create_surface_from_host_native(Object *c, int32_t format, int32_t width,
+                                               int32_t height, int32_t hpitch, int32_t vpitch,
+                                               uint8_t *data, Object **surface, void *observer)
+{
+    *surface = NULL;
+    if (!valid_format(format))
+        return INVALID_FORMAT;
+    if (!data)
+        return INVALID_POINTER;
+    if (width < 1 || height < 1 || hpitch < width * layouts[format].pixel[0] || vpitch < height)
+        return INVALID_ARG;
+    *surface = new_surface(c, HOST, format, width, height, data, hpitch, vpitch);
+    observe(&(*surface)->data_observers, observer);
+    return OK;
+}
+
 static void *context_vtbl[48] = {
     STORAGE_SLOTS, [13] = terminate_context, [18] = init_dx11, [44] = alloc_surface,
+    [47] = create_surface_from_host_native,
 };
 
 static void destroy(Object *o)
@@ -686,6 +749,8 @@ static void destroy(Object *o)
     release_storage(o);
     clear(o);
     free(o->props);
+    free(o->observers.items);
+    free(o->data_observers.items);
     if (o->context)
         release(o->context);
     free(o);
