@@ -94,11 +94,11 @@ static Object *new_object(void **vtbl)
 /* Adds an observer once. */
 static void observe(Observers *l, void *observer)
 {
+    if (!observer)
+        return;
     for (int i = 0; i < l->count; i++)
         if (l->items[i] == observer)
             return;
-    if (!observer)
-        return;
     l->items = realloc(l->items, (l->count + 1) * sizeof *l->items);
     l->items[l->count++] = observer;
 }
@@ -347,13 +347,12 @@ static Object *new_surface(Object *context, int32_t memtype, int32_t format, int
         p->type = layouts[format].type[i];
         p->pixel = layouts[format].pixel[i];
         p->half = layouts[format].half[i];
-        int rows = p->half ? half(height) : height;
         if (data) {
             p->hpitch = hpitch * p->pixel / s->planes[0].pixel / (p->half ? 2 : 1);
             p->vpitch = p->half ? half(vpitch) : vpitch;
         } else {
             p->hpitch = align((p->half ? half(width) : width) * p->pixel, 256);
-            p->vpitch = align(rows, 16);
+            p->vpitch = align(p->half ? half(height) : height, 16);
         }
         total += (size_t)p->hpitch * p->vpitch;
     }
