@@ -14,13 +14,13 @@ namespace AMF
         }
         public AMF_RESULT Init(AMF_SURFACE_FORMAT format, int width, int height)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNInit delegateForFunctionPointer = this.GetProcDelegate<FNInit>(0x11);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, format, width, height);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, format, width, height);
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>
@@ -28,24 +28,24 @@ namespace AMF
         /// </summary>
         public AMF_RESULT ReInit(int width, int height)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNReInit delegateForFunctionPointer = this.GetProcDelegate<FNReInit>(0x12);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, width, height);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, width, height);
             }
-            return unexpected;
+            return ret;
         }
 
         public AMF_RESULT Terminate()
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNTerminate delegateForFunctionPointer = this.GetProcDelegate<FNTerminate>(0x13);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle);
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>
@@ -53,37 +53,37 @@ namespace AMF
         /// </summary>
         public AMF_RESULT Drain()
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNDrain delegateForFunctionPointer = this.GetProcDelegate<FNDrain>(20);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle);
             }
-            return unexpected;
+            return ret;
         }
 
         public AMF_RESULT Flush()
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNFlush delegateForFunctionPointer = this.GetProcDelegate<FNFlush>(0x15);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle);
             }
-            return unexpected;
+            return ret;
         }
 
         public AMF_RESULT SubmitInput(AMFData Data)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNSubmitInput delegateForFunctionPointer = this.GetProcDelegate<FNSubmitInput>(0x16);
             if (delegateForFunctionPointer != null)
             {
                 // Null data is sent as a null pointer; native code treats that as a valid input
                 // and not an error.
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, (Data != null) ? Data.Handle : IntPtr.Zero);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, (Data != null) ? Data.Handle : IntPtr.Zero);
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>
@@ -92,19 +92,19 @@ namespace AMF
         /// </summary>
         public AMF_RESULT QueryOutput(out AMFData Data)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             Data = null;
             FNQueryOutput delegateForFunctionPointer = this.GetProcDelegate<FNQueryOutput>(0x17);
             if (delegateForFunctionPointer != null)
             {
                 IntPtr ptr;
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, out ptr);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, out ptr);
                 if (ptr != IntPtr.Zero)
                 {
                     Data = new AMFDataInl(ptr);
                 }
             }
-            return unexpected;
+            return ret;
         }
 
         public override void Dispose()

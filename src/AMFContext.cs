@@ -81,13 +81,13 @@ namespace AMF
 
         public AMF_RESULT Terminate()
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNTerminate delegateForFunctionPointer = this.GetProcDelegate<FNTerminate>(13);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle);
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>
@@ -111,13 +111,13 @@ namespace AMF
 
         public AMF_RESULT InitDX11(IntPtr pDX11Device, AMF_DX_VERSION dxVersionRequired)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNInitDX11 delegateForFunctionPointer = this.GetProcDelegate<FNInitDX11>(0x12);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, pDX11Device, dxVersionRequired);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, pDX11Device, dxVersionRequired);
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>
@@ -125,19 +125,19 @@ namespace AMF
         /// </summary>
         public AMF_RESULT AllocSurface(AMF_MEMORY_TYPE type, AMF_SURFACE_FORMAT format, int width, int height, out AMFSurface ppSurface)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             ppSurface = null;
             FNAllocSurface delegateForFunctionPointer = this.GetProcDelegate<FNAllocSurface>(0x2c);
             if (delegateForFunctionPointer != null)
             {
                 IntPtr ptr;
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, type, format, width, height, out ptr);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, type, format, width, height, out ptr);
                 if (ptr != IntPtr.Zero)
                 {
                     ppSurface = new AMFSurfaceInl(ptr, null);
                 }
             }
-            return unexpected;
+            return ret;
         }
 
         public AMF_RESULT CreateSurfaceFromHostNative(AMF_SURFACE_FORMAT format, int width, int height, int hPitch, int vPitch, IntPtr pData, out AMFSurface ppSurface)
@@ -151,13 +151,13 @@ namespace AMF
         /// </summary>
         public AMF_RESULT CreateSurfaceFromHostNative(AMF_SURFACE_FORMAT format, int width, int height, int hPitch, int vPitch, IntPtr pData, out AMFSurface ppSurface, OnSurfaceDataRelease Observer)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             ppSurface = null;
             FNCreateSurfaceFromHostNative delegateForFunctionPointer = this.GetProcDelegate<FNCreateSurfaceFromHostNative>(0x2f);
             if (delegateForFunctionPointer != null)
             {
                 IntPtr ptr;
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, format, width, height, hPitch, vPitch, pData, out ptr, (Observer != null) ? m_Observer : null);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, format, width, height, hPitch, vPitch, pData, out ptr, (Observer != null) ? m_Observer : null);
                 if (ptr != IntPtr.Zero)
                 {
                     // Passing the context registers the wrapper in m_Surfaces so its release can
@@ -167,22 +167,22 @@ namespace AMF
             }
             // The callback is registered only on OK, and duplicates are skipped because every
             // callback already receives every release.
-            if ((unexpected == AMF_RESULT.OK) && (Observer != null))
+            if ((ret == AMF_RESULT.OK) && (Observer != null))
             {
                 lock (this.m_Callbacks)
                 {
-                    bool flag = false;
-                    for (int i = 0; (i < this.m_Callbacks.Count) && !flag; i++)
+                    bool found = false;
+                    for (int i = 0; (i < this.m_Callbacks.Count) && !found; i++)
                     {
-                        flag = Observer == this.m_Callbacks[i];
+                        found = Observer == this.m_Callbacks[i];
                     }
-                    if (!flag)
+                    if (!found)
                     {
                         this.m_Callbacks.Add(Observer);
                     }
                 }
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>
@@ -190,19 +190,19 @@ namespace AMF
         /// </summary>
         public AMF_RESULT CreateSurfaceFromHostNative(AMF_SURFACE_FORMAT format, int width, int height, int hPitch, int vPitch, IntPtr pData, out AMFSurface ppSurface, AMFSurfaceObserver Observer)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             ppSurface = null;
             FNCreateSurfaceFromHostNative delegateForFunctionPointer = this.GetProcDelegate<FNCreateSurfaceFromHostNative>(0x2f);
             if (delegateForFunctionPointer != null)
             {
                 IntPtr ptr;
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, format, width, height, hPitch, vPitch, pData, out ptr, Observer);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, format, width, height, hPitch, vPitch, pData, out ptr, Observer);
                 if (ptr != IntPtr.Zero)
                 {
                     ppSurface = new AMFSurfaceInl(ptr, null);
                 }
             }
-            return unexpected;
+            return ret;
         }
 
         public override void Dispose()

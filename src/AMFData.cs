@@ -99,13 +99,13 @@ namespace AMF
         /// </summary>
         public AMF_RESULT Duplicate(AMF_MEMORY_TYPE type, out AMFData data)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             data = null;
             FNDuplicate delegateForFunctionPointer = this.GetProcDelegate<FNDuplicate>(14);
             if (delegateForFunctionPointer != null)
             {
                 IntPtr ptr;
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, type, out ptr);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, type, out ptr);
                 if (ptr != IntPtr.Zero)
                 {
                     // The new wrapper takes the raw handle directly, so it goes through no
@@ -115,27 +115,27 @@ namespace AMF
                 }
             }
             // Stays UNEXPECTED when the table slot cannot be resolved.
-            return unexpected;
+            return ret;
         }
         public AMF_RESULT Convert(AMF_MEMORY_TYPE type)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNConvert delegateForFunctionPointer = this.GetProcDelegate<FNConvert>(15);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, type);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, type);
             }
-            return unexpected;
+            return ret;
         }
         public AMF_RESULT Interop(AMF_MEMORY_TYPE type)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNInterop delegateForFunctionPointer = this.GetProcDelegate<FNInterop>(16);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, type);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, type);
             }
-            return unexpected;
+            return ret;
         }
 
         private delegate AMF_RESULT FNConvert(IntPtr p, AMF_MEMORY_TYPE type);

@@ -24,19 +24,19 @@ namespace AMF
 
         public AMF_RESULT CreateContext(out AMFContext Context)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             Context = null;
             FNCreateContext delegateForFunctionPointer = this.GetProcDelegate<FNCreateContext>(0);
             if (delegateForFunctionPointer != null)
             {
                 IntPtr ptr;
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, out ptr);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, out ptr);
                 if (ptr != IntPtr.Zero)
                 {
                     Context = new AMFContextInl(ptr);
                 }
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>
@@ -44,19 +44,19 @@ namespace AMF
         /// </summary>
         public AMF_RESULT CreateComponent(AMFContext Context, string id, out AMFComponent Component)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             Component = null;
             FNCreateComponent delegateForFunctionPointer = this.GetProcDelegate<FNCreateComponent>(1);
             if (delegateForFunctionPointer != null)
             {
                 IntPtr ptr;
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, Context.Handle, id, out ptr);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, Context.Handle, id, out ptr);
                 if (ptr != IntPtr.Zero)
                 {
                     Component = new AMFComponentInl(ptr);
                 }
             }
-            return unexpected;
+            return ret;
         }
 
         /// <summary>

@@ -110,13 +110,13 @@ namespace AMF
         }
         public AMF_RESULT SetCrop(int x, int y, int width, int height)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             FNSetCrop delegateForFunctionPointer = this.GetProcDelegate<FNSetCrop>(0x1d);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, x, y, width, height);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, x, y, width, height);
             }
-            return unexpected;
+            return ret;
         }
         /// <summary>
         /// dest is dereferenced without a null check; passing null throws NullReferenceException
@@ -124,14 +124,14 @@ namespace AMF
         /// </summary>
         public AMF_RESULT CopySurfaceRegion(AMFSurface dest, int dstX, int dstY, int srcX, int srcY, int width, int height)
         {
-            AMF_RESULT unexpected = AMF_RESULT.UNEXPECTED;
+            AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
             // Slot 30 is 0x1e, which sits between SetCrop (0x1d) and AddObserver (0x1f).
             FNCopySurfaceRegion delegateForFunctionPointer = this.GetProcDelegate<FNCopySurfaceRegion>(30);
             if (delegateForFunctionPointer != null)
             {
-                unexpected = delegateForFunctionPointer.Invoke(m_hHandle, dest.m_hHandle, dstX, dstY, srcX, srcY, width, height);
+                ret = delegateForFunctionPointer.Invoke(m_hHandle, dest.m_hHandle, dstX, dstY, srcX, srcY, width, height);
             }
-            return unexpected;
+            return ret;
         }
         public void AddObserver(AMFSurfaceObserver pObserver)
         {
