@@ -48,13 +48,10 @@ namespace AMF
             return ret;
         }
 
-        /// <summary>
-        /// Drain and Flush occupy consecutive slots, 20 and 0x15.
-        /// </summary>
         public AMF_RESULT Drain()
         {
             AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
-            FNDrain delegateForFunctionPointer = this.GetProcDelegate<FNDrain>(20);
+            FNDrain delegateForFunctionPointer = this.GetProcDelegate<FNDrain>(0x14);
             if (delegateForFunctionPointer != null)
             {
                 ret = delegateForFunctionPointer.Invoke(m_hHandle);

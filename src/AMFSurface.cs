@@ -125,8 +125,7 @@ namespace AMF
         public AMF_RESULT CopySurfaceRegion(AMFSurface dest, int dstX, int dstY, int srcX, int srcY, int width, int height)
         {
             AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
-            // Slot 30 is 0x1e, which sits between SetCrop (0x1d) and AddObserver (0x1f).
-            FNCopySurfaceRegion delegateForFunctionPointer = this.GetProcDelegate<FNCopySurfaceRegion>(30);
+            FNCopySurfaceRegion delegateForFunctionPointer = this.GetProcDelegate<FNCopySurfaceRegion>(0x1e);
             if (delegateForFunctionPointer != null)
             {
                 ret = delegateForFunctionPointer.Invoke(m_hHandle, dest.m_hHandle, dstX, dstY, srcX, srcY, width, height);
