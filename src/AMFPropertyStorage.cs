@@ -333,8 +333,6 @@ namespace AMF
         /// </summary>
         private AMF_RESULT AMFVariantClear(AMFVariantStruct s)
         {
-            int ret = 0;
-
             if (s.type == AMF_VARIANT_TYPE.STRING && s.stringValue != IntPtr.Zero)
                 Marshal.FreeCoTaskMem(s.stringValue);
             if (s.type == AMF_VARIANT_TYPE.WSTRING && s.wstringValue != IntPtr.Zero)
@@ -357,7 +355,7 @@ namespace AMF
             }
             s.type = AMF_VARIANT_TYPE.EMPTY;
 
-            return (AMF_RESULT)ret;
+            return AMF_RESULT.OK;
         }
 
         private AMF_RESULT GetProperty(string name, out AMFVariantStruct s)
@@ -605,7 +603,7 @@ namespace AMF
         public AMF_RESULT GetProperty(string name, out IntPtr value)
         {
             AMF_RESULT ret = AMF_RESULT.UNEXPECTED;
-            value = new IntPtr(0);
+            value = IntPtr.Zero;
 
             AMFVariantStruct s;
             ret = GetProperty(name, out s);
