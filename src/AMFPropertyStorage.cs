@@ -192,19 +192,19 @@ namespace AMF
                     // The wrapper shares the pointer that AMFVariantClear releases below, so
                     // Acquire must run first. Otherwise the last reference could be dropped while
                     // the wrapper still points at it.
-                    if (s.type == AMF_VARIANT_TYPE.INTERFACE && s.pInterface != System.IntPtr.Zero)
+                    if (s.type == AMF_VARIANT_TYPE.INTERFACE && s.pInterface != IntPtr.Zero)
                     {
                         value = new AMFInterfaceInl(s.pInterface);
 
-                        System.IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
-                        if (vtblPointer != System.IntPtr.Zero)
+                        IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
+                        if (vtblPointer != IntPtr.Zero)
                         {
                             // Acquire is read from the first vtable slot (offset 0). Release is
                             // read from the second slot, which is IntPtr.Size bytes further on: 8
                             // on a 64-bit process, 4 on 32-bit.
-                            System.IntPtr funcAddr = System.IntPtr.Add(vtblPointer, System.IntPtr.Size * 0);
-                            System.IntPtr ptrAcquire = Marshal.ReadIntPtr(funcAddr, 0);
-                            if (ptrAcquire != System.IntPtr.Zero)
+                            IntPtr funcAddr = IntPtr.Add(vtblPointer, IntPtr.Size * 0);
+                            IntPtr ptrAcquire = Marshal.ReadIntPtr(funcAddr, 0);
+                            if (ptrAcquire != IntPtr.Zero)
                             {
                                 // A null vtable or a null slot skips the Acquire call, but the
                                 // wrapper is still returned.
@@ -262,16 +262,16 @@ namespace AMF
                     if (s.type == AMF_VARIANT_TYPE.POINT)
                         value = s.pointValue;
 
-                    if (s.type == AMF_VARIANT_TYPE.INTERFACE && s.pInterface != System.IntPtr.Zero)
+                    if (s.type == AMF_VARIANT_TYPE.INTERFACE && s.pInterface != IntPtr.Zero)
                     {
                         value = new AMFInterfaceInl(s.pInterface);
 
-                        System.IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
-                        if (vtblPointer != System.IntPtr.Zero)
+                        IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
+                        if (vtblPointer != IntPtr.Zero)
                         {
-                            System.IntPtr funcAddr = System.IntPtr.Add(vtblPointer, System.IntPtr.Size * 0);
-                            System.IntPtr ptrAcquire = Marshal.ReadIntPtr(funcAddr, 0);
-                            if (ptrAcquire != System.IntPtr.Zero)
+                            IntPtr funcAddr = IntPtr.Add(vtblPointer, IntPtr.Size * 0);
+                            IntPtr ptrAcquire = Marshal.ReadIntPtr(funcAddr, 0);
+                            if (ptrAcquire != IntPtr.Zero)
                             {
                                 FNAcquire acquire = (FNAcquire)Marshal.GetDelegateForFunctionPointer(ptrAcquire, typeof(FNAcquire));
                                 acquire(s.pInterface);
@@ -337,15 +337,15 @@ namespace AMF
                 Marshal.FreeCoTaskMem(s.stringValue);
             if (s.type == AMF_VARIANT_TYPE.WSTRING && s.wstringValue != IntPtr.Zero)
                 Marshal.FreeCoTaskMem(s.wstringValue);
-            if (s.type == AMF_VARIANT_TYPE.INTERFACE && s.pInterface != System.IntPtr.Zero)
+            if (s.type == AMF_VARIANT_TYPE.INTERFACE && s.pInterface != IntPtr.Zero)
             {
-                System.IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
-                if (vtblPointer != System.IntPtr.Zero)
+                IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
+                if (vtblPointer != IntPtr.Zero)
                 {
                     // Release sits in the second vtable slot, one pointer size after Acquire.
-                    System.IntPtr funcAddr = System.IntPtr.Add(vtblPointer, System.IntPtr.Size * 1);
-                    System.IntPtr ptrRelease = Marshal.ReadIntPtr(funcAddr, 0);
-                    if (ptrRelease != System.IntPtr.Zero)
+                    IntPtr funcAddr = IntPtr.Add(vtblPointer, IntPtr.Size * 1);
+                    IntPtr ptrRelease = Marshal.ReadIntPtr(funcAddr, 0);
+                    if (ptrRelease != IntPtr.Zero)
                     {
                         FNRelease release = (FNRelease)Marshal.GetDelegateForFunctionPointer(ptrRelease, typeof(FNRelease));
                         release(s.pInterface);
@@ -366,7 +366,7 @@ namespace AMF
             // is unavailable; the result is then UNEXPECTED.
             s = new AMFVariantStruct();
             s.type = AMF_VARIANT_TYPE.EMPTY;
-            s.pInterface = System.IntPtr.Zero;
+            s.pInterface = IntPtr.Zero;
 
             FNGetProperty ptr = GetProcDelegate<FNGetProperty>(4);
             if (ptr != null)
@@ -468,7 +468,7 @@ namespace AMF
                 s.type = AMF_VARIANT_TYPE.INTERFACE;
                 // A null wrapper is sent as a null interface pointer, not rejected. No Acquire
                 // happens here, so any reference counting is left to the native side.
-                s.pInterface = value != null ? value.Handle : System.IntPtr.Zero;
+                s.pInterface = value != null ? value.Handle : IntPtr.Zero;
                 ret = ptr(m_hHandle, name, s);
             }
 
@@ -696,18 +696,18 @@ namespace AMF
                 // callers must check for null as well as the result.
                 if (s.type == AMF_VARIANT_TYPE.INTERFACE)
                 {
-                    if (s.pInterface != System.IntPtr.Zero)
+                    if (s.pInterface != IntPtr.Zero)
                     {
                         // Acquire is called before the clear below releases the variant's
                         // reference, so the returned wrapper keeps its own reference.
                         value = new AMFInterfaceInl(s.pInterface);
 
-                        System.IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
-                        if (vtblPointer != System.IntPtr.Zero)
+                        IntPtr vtblPointer = Marshal.ReadIntPtr(s.pInterface);
+                        if (vtblPointer != IntPtr.Zero)
                         {
-                            System.IntPtr funcAddr = System.IntPtr.Add(vtblPointer, System.IntPtr.Size * 0);
-                            System.IntPtr ptrAcquire = Marshal.ReadIntPtr(funcAddr, 0);
-                            if (ptrAcquire != System.IntPtr.Zero)
+                            IntPtr funcAddr = IntPtr.Add(vtblPointer, IntPtr.Size * 0);
+                            IntPtr ptrAcquire = Marshal.ReadIntPtr(funcAddr, 0);
+                            if (ptrAcquire != IntPtr.Zero)
                             {
                                 FNAcquire acquire = (FNAcquire)Marshal.GetDelegateForFunctionPointer(ptrAcquire, typeof(FNAcquire));
                                 acquire(s.pInterface);
